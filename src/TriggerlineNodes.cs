@@ -26,6 +26,23 @@ namespace CombatRoutine.TriggerModel
         public List<ITriggerAction> TriggerActions = new List<ITriggerAction>();
         public override string DisplayName => "行为".Loc();
 
+        protected override bool OnGUI(ref ITreeBaseNode self, ITreeCompNode treeCompNode)
+        {
+            if (base.OnGUI(ref self, treeCompNode))
+                return true;
+
+            for (int i = 0; i < TriggerActions.Count; i++)
+            {
+                ImGui.PushID(i);
+                ImGui.Text(TriggerActions[i].DisplayName);
+                if (!TriggerActions[i].Draw())
+                    ImGuiHelper.DrawInspector(TriggerActions[i]);
+                ImGui.PopID();
+            }
+
+            return false;
+        }
+
         /// <summary>
         /// Returns true whenever the runtime is still live, whatever the individual actions
         /// returned.
@@ -218,6 +235,22 @@ namespace CombatRoutine.TriggerModel
         /// </summary>
         public override string DisplayName => CheckOnce ? "立即检测".Loc() : "等待条件".Loc();
 
+        protected override bool OnGUI(ref ITreeBaseNode self, ITreeCompNode treeCompNode)
+        {
+            if (base.OnGUI(ref self, treeCompNode))
+                return true;
+
+            for (int i = 0; i < TriggerConds.Count; i++)
+            {
+                ImGui.PushID(i);
+                ImGui.Text(TriggerConds[i].GetType().Name);
+                ImGuiHelper.DrawInspector(TriggerConds[i]);
+                ImGui.PopID();
+            }
+
+            return false;
+        }
+
         protected override async Task<bool> Run(ITriggerRuntime triggerLineData)
         {
             if (triggerLineData.IsDisposed)
@@ -377,7 +410,7 @@ namespace CombatRoutine.TriggerModel
             if (NodeNameList.Count == 0)
                 return false;
 
-            string targetNode = NodeNameList[RandomHelper.RandomInt(0, NodeNameList.Count)];
+            string targetNode = NodeNameList[RandomHelper.RandomInt(0, NodeNameList.Count - 1)];
             triggerLineData.HitCond(targetNode);
 
             return true;
