@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Threading.Tasks;
 
 namespace Common.Helper
@@ -55,12 +56,11 @@ namespace Common.Helper
 
         public void Update()
         {
-            long now = Environment.TickCount64;
             // Waits added while the finished ones continue start counting from the next frame.
             foreach (var wait in Waits.ToArray())
             {
                 bool ok = wait.Check == null || wait.Check();
-                if (!ok || now - wait.Start >= wait.Time)
+                if (!ok || Stopwatch.GetElapsedTime(wait.Start).TotalMilliseconds >= wait.Time)
                 {
                     Waits.Remove(wait);
                     wait.Done.SetResult(ok);
@@ -85,7 +85,7 @@ namespace Common.Helper
         /// </summary>
         public static Task<bool> WaitAsync(TimerComponent self, long time, Func<bool> check = null)
         {
-            var wait = new Wait { Start = Environment.TickCount64, Time = time, Check = check };
+            var wait = new Wait { Start = Stopwatch.GetTimestamp(), Time = time, Check = check };
             self.Waits.Add(wait);
             return wait.Done.Task;
         }
