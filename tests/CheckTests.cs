@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using CombatRoutine.TriggerModel;
 using Common.GUI.Tree;
@@ -16,7 +15,7 @@ namespace Tests
         [Fact]
         public void ChecksTheShippedTimelines()
         {
-            TriggerLineHelper.LoadTriggerlines(Path.Combine(System.AppContext.BaseDirectory, "../../../../example/timelines"));
+            LoadShippedTimelines();
             Assert.Empty(TriggerLineHelper.Check(TriggerLineHelper.GetTriggerline("演示")).Errors);
             var errors = TriggerLineHelper.Check(TriggerLineHelper.GetTriggerline("错误示例")).Errors;
             Assert.Equal(10, errors.Count);

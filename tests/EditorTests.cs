@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Numerics;
 using System.Runtime.InteropServices;
@@ -79,7 +78,7 @@ namespace Tests
         [ImGuiFact]
         public void DrawsTheEditorsOfEveryShippedNode()
         {
-            TriggerLineHelper.LoadTriggerlines(Path.Combine(AppContext.BaseDirectory, "../../../../example/timelines"));
+            LoadShippedTimelines();
             foreach (var line in TriggerLineHelper.TriggerLines)
             {
                 Frames(() => new Vector2(-100), () => TreeView.Draw(line.TriggerRoot));

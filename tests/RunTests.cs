@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using CombatRoutine;
 using CombatRoutine.TriggerModel;
@@ -287,7 +286,7 @@ namespace Tests
         [Fact]
         public void LoadsTheTimelinesOfAFolderByTheirName()
         {
-            TriggerLineHelper.LoadTriggerlines(Path.Combine(System.AppContext.BaseDirectory, "../../../../example/timelines"));
+            LoadShippedTimelines();
             TriggerLine demo = TriggerLineHelper.GetTriggerline("演示");
             Assert.Null(TriggerLineHelper.GetTriggerline("demo"));
             var first = Assert.IsType<TriggerSequence>(demo.TriggerRoot.Childs[0]);

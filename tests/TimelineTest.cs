@@ -76,6 +76,11 @@ namespace Tests
             return Var("passed") == 1;
         }
 
+        protected static void LoadShippedTimelines()
+        {
+            TriggerLineHelper.LoadTriggerlines(Path.Combine(AppContext.BaseDirectory, "../../../../example/timelines"));
+        }
+
         protected static TriggerLine Line(string name, params ITreeBaseNode[] childs)
         {
             return new TriggerLine { Name = name, TriggerRoot = new TriggerRoot { Childs = childs.ToList() } };
