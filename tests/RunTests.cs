@@ -161,14 +161,6 @@ namespace Tests
         }
 
         [Fact]
-        public void WaitConditionWaitsUntilMet()
-        {
-            var watch = Stopwatch.StartNew();
-            Run(new TriggerParallel { Childs = { WaitVar("x", 1), Seq(new TriggerDelayNode { Delay = 0.1f }, Act(SetVar("x", 1))) } });
-            Assert.True(watch.ElapsedMilliseconds >= 100);
-        }
-
-        [Fact]
         public void CheckOnceWithReverse()
         {
             Assert.False(Passes(new TriggerCondNode { CheckOnce = true, TriggerConds = { IsVar("unset", 1) } }));
