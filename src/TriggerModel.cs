@@ -242,7 +242,8 @@ namespace CombatRoutine.TriggerModel
             await Task.WhenAny(done.Task, poll);
             waits.Remove((node, done));
 
-            return done.Task.IsCompleted ? done.Task.Result : !IsDisposed;
+            // The poll ends first only when the condition passed; disposal ends the wait through ClearWait.
+            return !done.Task.IsCompleted || done.Task.Result;
         }
 
         public void HitCond(string nodeName)
