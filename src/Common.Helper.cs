@@ -56,7 +56,7 @@ namespace Common.Helper
 
         public void Update()
         {
-            // Waits added while the finished ones continue start counting from the next frame.
+            // Waits added while the finished ones continue are first checked on the next frame.
             foreach (var wait in Waits.ToArray())
             {
                 bool ok = wait.Check == null || wait.Check();
