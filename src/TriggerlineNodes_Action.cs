@@ -82,8 +82,7 @@ namespace CombatRoutine.TriggerModel
         /// </summary>
         public bool Handle()
         {
-            SpellConfig spell = SpellConfig;
-            if (spell.SpellId == 16501)
+            if (SpellConfig.SpellId == 16501)
             {
                 //Robot
                 if (Core.Get<IMemApiMCH>().GetBattery() < 50 || Core.Get<IMemApiMCH>().Robotactive())
@@ -95,11 +94,11 @@ namespace CombatRoutine.TriggerModel
             // created only when none is pending.
             if (AI.Instance.BattleData.NextSlot != null)
             {
-                AI.Instance.BattleData.NextSlot.Add(spell.Create());
+                AI.Instance.BattleData.NextSlot.Add(SpellConfig.Create());
             }
             else
             {
-                AI.Instance.BattleData.NextSlot = new Slot(2500).Add(spell.Create());
+                AI.Instance.BattleData.NextSlot = new Slot(2500).Add(SpellConfig.Create());
             }
             return true;
         }
@@ -274,10 +273,9 @@ namespace CombatRoutine.TriggerModel
                 if(target.BattleCharacter != null) Core.Get<IMemApiTarget>().SetTarget(target);
                 return true;
             }
-            Dictionary<uint, CharacterAgent> dictionary = TargetMgr.Instance.Units;
             // Every unit whose name or NPC id text matches is targeted in turn, so the last match
             // in the dictionary's order wins. No match changes nothing and still returns true.
-            foreach (var ch in dictionary.Values)
+            foreach (var ch in TargetMgr.Instance.Units.Values)
             {
                 if (ch.Name == NameorId || ch.NpcId.ToString() == NameorId)
                 {
